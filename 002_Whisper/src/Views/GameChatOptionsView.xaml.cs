@@ -1,0 +1,23 @@
+using System.Windows;
+using Whisper.ViewModels;
+
+namespace Whisper.Views
+{
+	public partial class GameChatOptionsView
+	{
+		public GameChatOptionsView()
+		{
+			InitializeComponent();
+		}
+
+		/// <summary>
+		/// Does nothing when the DataContext isn't the expected view model or it has no filters.
+		/// </summary>
+		private void resetTokenFilters_click(object sender, RoutedEventArgs e)
+		{
+			((sender as FrameworkElement)?.DataContext as GameChatOptionsVM)?
+				.liveFilters?
+				.reset();
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace Whisper.Views;
+
+public partial class LiveLatencyView : UserControl
+{
+    public LiveLatencyView()
+    {
+        InitializeComponent();
+    }
+}

@@ -5,24 +5,6 @@ using System.Runtime.InteropServices;
 namespace Whisper
 {
 	/// <summary>
-	/// C# wrapper for the C++ class <em>Whisper::iCaptureDeviceSink</em>.<br/>
-	/// 
-	/// </summary>
-	public interface iCaptureDeviceSink
-	{
-		/// <summary>
-		/// Changes the list to contain <paramref name="count"/> items
-		/// </summary>
-		void resize(int count);
-
-		/// <summary>
-		/// Sets the specified device in the list
-		/// </summary>
-		/// <param name="idx">0-based index of the device</param>
-		void setItem(int idx, in CaptureDevice dev);
-	}
-
-	/// <summary>
 	/// Exposes managed iCaptureDeviceSink implementations to native code; only the
 	/// managed-to-native direction is supported.
 	/// </summary>

@@ -7,34 +7,6 @@ using Whisper.Capture;
 namespace Whisper
 {
 	/// <summary>
-	/// C# wrapper for the C++ class <em>Whisper::iCaptureSink</em>.<br/>
-	/// 
-	/// </summary>
-	public interface iCaptureSink
-	{
-		bool shouldCancel();
-
-		/// <summary>
-		/// Called when new text appears
-		/// </summary>
-		void onNewText(in LiveCapturePointers pointers);
-
-		void onVoiceActivity(ulong bitmap);
-
-		void latencyInfo(in LatencyInfo info);
-
-		/// <param name="percentage">GPU utilisation percentage</param>
-		void gpuUtilisation(float percentage);
-
-		void transcribeTime(long ticks);
-
-		/// <summary>
-		/// Returns the live tokens filter passed to the native code
-		/// </summary>
-		LiveTokensFilter liveFilter();
-	}
-
-	/// <summary>
 	/// Exposes managed iCaptureSink implementations to native code as a one-way wrapper.
 	/// </summary>
 	internal static class CaptureSinkMarshal

@@ -5,17 +5,6 @@ using System.Runtime.InteropServices;
 namespace Whisper
 {
 	/// <summary>
-	/// C# wrapper for the C++ class <em>Whisper::iFileProgress</em>.<br/>
-	/// 
-	/// </summary>
-	public interface iFileProgress
-	{
-		void renderBitmap(IntPtr rdi, int length, int stride, in ProgressBitmapColours colours);
-
-		int getUpdateSequence();
-	}
-
-	/// <summary>
 	/// Wraps native iFileProgress objects; only the native-to-managed direction is supported.
 	/// </summary>
 	internal static class FileProgressMarshal

@@ -5,15 +5,6 @@ using System.Runtime.InteropServices;
 namespace Whisper
 {
 	/// <summary>
-	/// C# wrapper for the C++ class <em>Whisper::iGameChatSession</em>.<br/>
-	/// 
-	/// </summary>
-	public interface iGameChatSession
-	{
-		bool speechToText();
-	}
-
-	/// <summary>
 	/// Wraps native iGameChatSession objects in a proxy; managed implementations cannot be passed
 	/// to native code.
 	/// </summary>

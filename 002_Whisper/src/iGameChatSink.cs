@@ -7,21 +7,6 @@ using Whisper.Capture;
 namespace Whisper
 {
 	/// <summary>
-	/// C# wrapper for the C++ class <em>Whisper::iGameChatSink</em>.<br/>
-	/// 
-	/// </summary>
-	public interface iGameChatSink
-	{
-		/// <summary>
-		/// Called when connection state changes
-		/// </summary>
-		/// <param name="newState">Latest state</param>
-		void stateChanged(eGameChatState newState, string why);
-
-		void onNewText(in GameChatPointers pointers);
-	}
-
-	/// <summary>
 	/// Exposes managed iGameChatSink implementations to native code as a one-way wrapper.
 	/// </summary>
 	internal static class GameChatSinkMarshal

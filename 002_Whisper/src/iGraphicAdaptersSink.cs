@@ -5,24 +5,6 @@ using System.Runtime.InteropServices;
 namespace Whisper
 {
 	/// <summary>
-	/// C# wrapper for the C++ class <em>Whisper::iGraphicAdaptersSink</em>.<br/>
-	/// 
-	/// </summary>
-	public interface iGraphicAdaptersSink
-	{
-		/// <summary>
-		/// Changes the list to contain <paramref name="count"/> items
-		/// </summary>
-		void resize(int count);
-
-		/// <summary>
-		/// Sets the specified item in the list
-		/// </summary>
-		/// <param name="idx">0-based index of the adapter</param>
-		void setItem(int idx, string name);
-	}
-
-	/// <summary>
 	/// Exposes managed iGraphicAdaptersSink implementations to native code as a one-way wrapper.
 	/// </summary>
 	internal static class GraphicAdaptersSinkMarshal

@@ -6,42 +6,6 @@ using Whisper.Capture;
 namespace Whisper
 {
 	/// <summary>
-	/// C# wrapper for the <em>iTextSink</em> interface.<br/>
-	/// 
-	/// </summary>
-	public interface iTextSinkInterop
-	{
-		bool shouldCancel();
-
-		/// <summary>
-		/// Called when new text segments appear
-		/// </summary>
-		/// <param name="segments">Array of segments</param>
-		void onNewText(IntPtr segments, int segmentsCount);
-
-		/// <summary>
-		/// A notification about the audio track
-		/// </summary>
-		void onAudioInfo(in AudioTrackInterop audioTrack, iFileProgress fileProgress);
-
-		/// <summary>
-		/// Passes the detected language to the caller
-		/// </summary>
-		void onSpokenLanguage(uint id, string name);
-
-		/// <summary>
-		/// Gives the caller a chance to choose the audio track
-		/// </summary>
-		int selectAudioTrack(IntPtr tracks, int tracksCount);
-
-		void onFileBegin(long duration);
-
-		void onWindowBegin(long begin, long end);
-
-		void onWindowEnd(long end);
-	}
-
-	/// <summary>
 	/// Exposes managed iTextSinkInterop implementations to native code as a one-way wrapper.
 	/// </summary>
 	internal static class TextSinkInteropMarshal

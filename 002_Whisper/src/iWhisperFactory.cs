@@ -6,33 +6,6 @@ using Whisper.Licensing;
 namespace Whisper
 {
 	/// <summary>
-	/// C# wrapper for the C++ class <em>Whisper::iWhisperFactory</em>.<br/>
-	/// 
-	/// </summary>
-	public interface iWhisperFactory
-	{
-		/// <summary>
-		/// Returns the list of graphic adapters
-		/// </summary>
-		void listGraphicAdapters(iGraphicAdaptersSink sink);
-
-		/// <summary>
-		/// Checks license validity
-		/// </summary>
-		Licensing.LicenseType checkLicense();
-
-		/// <summary>
-		/// Loads a model
-		/// </summary>
-		iWhisperTranscribe loadModel(in WhisperOptions options);
-
-		/// <summary>
-		/// The host is marshalled as an ANSI string, unlike the wide-string names elsewhere.
-		/// </summary>
-		void connectToServer(string host, IntPtr events, int timeout);
-	}
-
-	/// <summary>
 	/// Also serves as an ICustomMarshaler, so P/Invoke signatures can return iWhisperFactory
 	/// directly.
 	/// </summary>

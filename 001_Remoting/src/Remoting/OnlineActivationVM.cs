@@ -1,4 +1,4 @@
-using EngineCommon.Licensing;
+using Whisper.Licensing;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;

@@ -1,5 +1,3 @@
-using Whisper.Utils;
-
 namespace Whisper.Audio;
 
 internal static class AudioTrackExt

@@ -177,7 +177,7 @@ namespace Whisper.ViewModels
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		static void appendDecoded(StringBuilder builder, ReadOnlySpan<byte> utf8, Encoding encoding)
 		{
-			var len = Whisper.Net4Compat.GetCharCount(encoding, utf8);
+			var len = Net4Compat.GetCharCount(encoding, utf8);
 			Span<char> span = stackalloc char[len];
 			Net4Compat.GetChars(encoding, utf8, span);
 			Net4Compat.Append(builder, span);

@@ -1,24 +1,44 @@
 using System.Collections.Generic;
+using System.Text;
 using System.Windows;
 using System.Windows.Documents;
-using Whisper.Chatlog;
-using Whisper.Visuals;
 
 namespace Whisper.ViewModels {
 internal sealed record GameChatFormattedSegment : GameChatSegment {
     private readonly string defaultText;
     private readonly Word[] words;
 
+    /// <summary>
+    /// defaultText keeps only the words that passed the filters, as makeText shows them with the
+    /// default prefs.
+    /// </summary>
+    public GameChatFormattedSegment(ChatCaptureTestVM owner, in GameChatSpans spans) : base(owner, spans) {
+        var encoding = Encoding.UTF8;
+        var goodText = tempBuffer ??= new List<byte>();
+        list.Clear();
+        goodText.Clear();
+        for (int i = 0; i < spans.words.Length; i++) {
+            int ofs = spans.wordIndex[i];
+            var utf8 = spans.textBlob.Slice(ofs, spans.wordIndex[i + 1] - ofs);
+            var meta = spans.words[i];
+            list.Add(new Word(Net4Compat.GetString(encoding, utf8), in meta, utf8.Length));
+            if (meta.status == WordStatus.Good)
+                Net4Compat.AddRange(goodText, utf8);
+        }
+        words = list.ToArray();
+        defaultText = Net4Compat.GetString(encoding, CollectionUtils.span(goodText));
+    }
+
     public override string ToString() => defaultText;
 
     /// <summary>
     /// Rebuilds the inlines from scratch on every call, so changing the view prefs only needs
-    /// another call. Words whose status isn't Unfiltered are dropped unless showFilteredOut is set.
+    /// another call. Words whose status isn't Good are dropped unless showFilteredOut is set.
     /// </summary>
     public override void makeText(InlineCollection coll, SegmentViewPrefs viewPrefs) {
         coll.Clear();
         foreach (var word in words) {
-            if (word.metadata.status != eWordFilter.Unfiltered && !viewPrefs.showFilteredOut)
+            if (word.metadata.status != WordStatus.Good && !viewPrefs.showFilteredOut)
                 continue;
             var run = new Run(word.text);
             WordDisplayUtils.applyFormatting(run, word.metadata, viewPrefs.wordHighlight);
@@ -47,6 +67,8 @@ internal sealed record GameChatFormattedSegment : GameChatSegment {
         }
     }
 
+    // Scratch shared by all instances: segments are built one at a time, on the session's thread.
+    private static readonly StringBuilder sb = new();
     private static readonly List<Word> list = new();
     private static List<byte> tempBuffer = null;
 }

@@ -3,8 +3,6 @@ using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using Whisper.Capture;
-using Whisper.Chatlog;
-using Whisper.Controls;
 using Whisper.Views;
 
 namespace Whisper.ViewModels {
@@ -161,7 +159,7 @@ public sealed class LiveCaptureVM : LiveCaptureSink {
         internal LiveIndicatorVM createLiveIndicator(Dispatcher dispatcher, int msBlinkFrequency = 750)
             => this.liveIndicator = new LiveIndicatorVM(dispatcher, msBlinkFrequency);
 
-        void iCaptureSink.latencyInfo(in LatencyInfo info) => owner.latencyInfo(in info);
+        void iCaptureSink.latencyInfo(in Whisper.LatencyInfo info) => owner.latencyInfo(in info);
         void iCaptureSink.gpuUtilisation(float percentage) => owner.gpuUtilisation(percentage);
         void iCaptureSink.transcribeTime(long ticks) => owner.transcribeTime(ticks);
         iLiveTokensFilter iCaptureSink.liveFilter() => owner.liveFilter();

@@ -5,12 +5,6 @@ using System.Windows.Threading;
 
 namespace Whisper.ViewModels {
 
-public enum eLiveIndicatorStatus {
-    Idle,
-    Blink1,
-    Blink2
-}
-
 public sealed class LiveIndicatorVM : INotifyPropertyChanged {
     #region INPC boilerplate
     public event PropertyChangedEventHandler PropertyChanged;

@@ -65,7 +65,7 @@ namespace Whisper.ViewModels
 			sb.AppendLine(@"\par");
 		}
 
-		public RichTextParagraph openParagraph() => new RichTextParagraph(impl:this);
+		public RichTextParagraph openParagraph() => new RichTextParagraph(this);
 
 		int iRichTextBuilderImpl.currentLength => sb.Length;
 

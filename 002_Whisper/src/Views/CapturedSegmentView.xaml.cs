@@ -140,7 +140,7 @@ namespace Whisper.Views
 			for (int i = wordsGenerated; i < segment.length; ++i)
 			{
 				var meta = segment.wordMetadata(i);
-				if (meta.status != WordStatus.None && !prefs.showFilteredOut) continue;
+				if (meta.status != WordStatus.Good && !prefs.showFilteredOut) continue;
 				var text = segment.wordText(i);
 				// Note: Run and other Inlines must be added into a container exactly once
 				var run = new Run(text);
@@ -190,7 +190,7 @@ namespace Whisper.Views
 				sb.AppendFormat(", voice text {0}, voice tokens {1}", ViewUtils.formatPercentage(meta.voiceText), ViewUtils.formatPercentage(meta.voiceTokens));
 			else
 				sb.AppendFormat(", voice {0}", ViewUtils.formatPercentage(meta.voiceText));
-			if (meta.status != WordStatus.None)
+			if (meta.status != WordStatus.Good)
 			{
 				sb.AppendLine();
 				sb.Append("Filter reason: ");
@@ -209,7 +209,7 @@ namespace Whisper.Views
 		{
 			// Words with any filter flag are struck through; they only reach here when
 			// showFilteredOut is on.
-			if (meta.status != WordStatus.None)
+			if (meta.status != WordStatus.Good)
 				run.TextDecorations = TextDecorations.Strikethrough;
 
 			switch (wordHighlight)

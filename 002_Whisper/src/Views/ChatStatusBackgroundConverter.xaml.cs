@@ -52,8 +52,8 @@ namespace Whisper.Views
 		}
 		public Brush waitingVoice
 		{
-			get => brushes[(int)eGameChatState.WaitingVoice];
-			set => brushes[(int)eGameChatState.WaitingVoice] = value;
+			get => brushes[(int)eGameChatState.WaitingForVoice];
+			set => brushes[(int)eGameChatState.WaitingForVoice] = value;
 		}
 		public Brush recording
 		{

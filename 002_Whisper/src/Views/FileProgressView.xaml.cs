@@ -84,7 +84,7 @@ namespace Whisper.Views
 					// Length covers both rows in 32-bit pixels: stride in bytes times two rows,
 					// over 4 bytes per pixel.
 					Span<uint> pixels = new(bmp.BackBuffer.ToPointer(), bmp.BackBufferStride * pixelHeight / 4);
-					viewModel.renderBitmap(pixels, width, bmp.BackBufferStride);
+					viewModel.renderBitmap(bmp.BackBuffer, width, bmp.BackBufferStride);
 				}
 				else
 				{

@@ -1,0 +1,14 @@
+using System.Windows;
+
+namespace LicenceHelper
+{
+public partial class App : Application
+{
+	protected override void OnStartup(StartupEventArgs e)
+	{
+		base.OnStartup(e);
+		new MainWindow().Show();
+	}
+}
+
+}

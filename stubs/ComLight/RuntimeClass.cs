@@ -10,6 +10,7 @@ public abstract class RuntimeClass: IDisposable
 
 	protected IntPtr m_nativePointer;
 	readonly pfnAddRefRelease m_addRef, m_release;
+	int m_references = 1;
 
 	public IntPtr nativePointer => m_nativePointer;
 
@@ -31,20 +32,36 @@ public abstract class RuntimeClass: IDisposable
 		return res;
 	}
 
-	public void retainObject() => m_addRef(m_nativePointer);
+	/// <summary>AddRef; each reference the proxy holds is released by one Dispose, the rest by the finalizer</summary>
+	public void retainObject()
+	{
+		m_addRef(m_nativePointer);
+		Interlocked.Increment(ref m_references);
+	}
 
 	public void Dispose()
 	{
-		release();
-		GC.SuppressFinalize(this);
+		if(release() == 0)
+			GC.SuppressFinalize(this);
 	}
 
-	~RuntimeClass() => release();
-
-	void release()
+	~RuntimeClass()
 	{
-		IntPtr p = Interlocked.Exchange(ref m_nativePointer, IntPtr.Zero);
-		if(p != IntPtr.Zero)
-			m_release(p);
+		while(release() > 0) { }
+	}
+
+	int release()
+	{
+		int remaining = Interlocked.Decrement(ref m_references);
+		if(remaining < 0)
+		{
+			Interlocked.Increment(ref m_references);
+			return 0;
+		}
+		IntPtr p = m_nativePointer;
+		if(remaining == 0)
+			m_nativePointer = IntPtr.Zero;
+		m_release(p);
+		return remaining;
 	}
 }

@@ -77,7 +77,9 @@ partial class MainWindow : Window, iOnlineView
 			return;
 		e.Cancel = true;
 		await signout;
-		this.Close();
+		// Posted: a sign-out that ended before the await continues inside Closing, where Close
+		// throws.
+		_ = this.Dispatcher.InvokeAsync(this.Close);
 	}
 
 	public void clearView(eOnlineViewState old)

@@ -113,6 +113,7 @@ namespace Whisper.ViewModels
 			text.segmentIndex(in segment, wordIndex, ofsUtf8);
 			// Metadata
 			Net4Compat.AddRange(words, text.segmentMeta(in segment));
+			timeEnd = words[words.Count-1].endText;
 
 			appended?.Invoke(this);
 			PropertyChanged?.Invoke(this, pceaTime);

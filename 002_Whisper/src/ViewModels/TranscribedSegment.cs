@@ -38,7 +38,7 @@ namespace Whisper.ViewModels
 
 		void iTextSegmentVM.appendFormatted( iRichTextBuilder builder, SegmentViewPrefs viewPrefs )
 		{
-			// Blank segments are left out, as the transcript file writers do.
+			// Blank segments are left out, as the SubRip and WebVTT writers do.
 			if( !string.IsNullOrWhiteSpace( text ) )
 				builder.addPlainText( text.Trim() );
 		}

@@ -23,16 +23,8 @@ namespace Whisper.ViewModels
 			top = (int)Math.Round( rc.Top );
 		}
 
-		/// <summary>
-		/// A position outside the desktop, such as one on a monitor since removed, is skipped and the
-		/// window opens where it otherwise would.
-		/// </summary>
 		public void apply( Window window )
 		{
-			if( left < SystemParameters.VirtualScreenLeft || top < SystemParameters.VirtualScreenTop ||
-				left >= SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth ||
-				top >= SystemParameters.VirtualScreenTop + SystemParameters.VirtualScreenHeight )
-				return;
 			window.WindowStartupLocation = WindowStartupLocation.Manual;
 			window.Left = left;
 			window.Top = top;

@@ -186,4 +186,51 @@ public sealed class EngineTests : IDisposable
 		Assert.All(sink.segments, s => Assert.False(s.mutable));
 		Assert.Equal(["[speech 1]", "[speech 2]"], sink.collectFinalText().Split('\n').Select(s => s.Trim()));
 	}
+
+	sealed class ChatSink : iGameChatSink
+	{
+		public readonly List<eGameChatState> states = new();
+		public readonly TaskCompletionSource<string> text = new();
+
+		void iGameChatSink.stateChanged(eGameChatState newState, string why)
+		{
+			lock(states)
+				states.Add(newState);
+		}
+
+		void iGameChatSink.onNewText(in GameChatPointers pointers) =>
+			text.TrySetResult(Net4Compat.GetString(System.Text.Encoding.UTF8, ((GameChatSpans)pointers).textBlob));
+	}
+
+	[Fact]
+	public void chatSessionTurnsSpeechIntoText()
+	{
+		string wav = writeWav("chat.wav", 1.2, (0.2, 0.6));
+		using iWhisperTranscribe model = loadModel("model.bin");
+		var options = new sGameChatOptions { deviceEndpoint = wav, flags = GameChatFlags.DeliverTextOnly, maxDuration = 5000 };
+		var sink = new ChatSink();
+		using iGameChatSession session = model.gameChatSession(sink, new GameChatOptions(options, null));
+		Assert.True(session.speechToText());
+		Assert.True(sink.text.Task.Wait(10_000));
+		Assert.Equal("[speech 1]", sink.text.Task.Result.Trim());
+		lock(sink.states)
+			Assert.Equal([eGameChatState.Recording, eGameChatState.Transcribing], sink.states.Where(s => s is eGameChatState.Recording or eGameChatState.Transcribing));
+	}
+
+	sealed class StatsListener : Stats.iPerformanceStatsListener
+	{
+		public string? summary;
+		void Stats.iPerformanceStatsListener.statsUpdated(in Stats.MemoryStats stats) => summary = stats.ToString();
+	}
+
+	[Fact]
+	public void performanceStatsReachListener()
+	{
+		using iWhisperTranscribe model = loadModel("model.bin");
+		using Stats.iPerformanceStats stats = model.performanceStats();
+		var listener = new StatsListener();
+		stats.setListener(listener);
+		stats.setListener(null!);
+		Assert.Equal(stats.getMemoryStats().ToString(), listener.summary);
+	}
 }

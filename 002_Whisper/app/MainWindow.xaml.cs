@@ -66,12 +66,14 @@ public partial class MainWindow : WindowBase, iOptionsOwner
 	}
 
 	/// <summary>
-	/// Loads the last model when there is one; when there is none, or it fails, the model screen
-	/// gives the model.
+	/// Loads the model that was loaded last time when there is one; when there is none, or it
+	/// fails, the model screen gives the model.
 	/// </summary>
 	async Task<iWhisperTranscribe> loadModel()
 	{
-		if( modelConfig.hasLastModel )
+		// hasLastModel alone is true for any model in the folder; the registry says which one was
+		// loaded last.
+		if( ModelPickerVM.getLastModel() != null && modelConfig.hasLastModel )
 		{
 			lastModelView.Visibility = Visibility.Visible;
 			modelChoice.Visibility = Visibility.Collapsed;
@@ -260,7 +262,6 @@ public partial class MainWindow : WindowBase, iOptionsOwner
 	{
 		btnCaptureStart.IsEnabled = !running;
 		btnCaptureStop.IsEnabled = running;
-		captureOptions!.state = running ? eLiveCaptureState.Capture : eLiveCaptureState.Idle;
 	}
 #endregion
 

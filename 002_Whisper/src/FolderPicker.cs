@@ -13,21 +13,13 @@ public sealed class FolderPicker
 	public string? ResultPath { get; private set; }
 
 	/// <summary>
-	/// True when a folder was chosen, false when cancelled. When the dialog fails, this throws if
-	/// throwOnError is set and returns null otherwise.
+	/// True when a folder was chosen, false when cancelled; a failing dialog throws.
 	/// </summary>
 	public bool? ShowDialog( Window owner, bool throwOnError )
 	{
 		var dialog = new OpenFolderDialog();
-		try
-		{
-			if( dialog.ShowDialog( owner ) != true )
-				return false;
-		}
-		catch( Exception ) when( !throwOnError )
-		{
-			return null;
-		}
+		if( dialog.ShowDialog( owner ) != true )
+			return false;
 		ResultPath = dialog.FolderName;
 		return true;
 	}

@@ -29,9 +29,6 @@ namespace Whisper
 		/// </summary>
 		public static float voiceThresholdFloat(byte b) => b / 255.0f;
 
-		/// <summary>
-		/// Values outside [ 0.0 .. 1.0 ] are clamped.
-		/// </summary>
-		public static byte voiceThresholdByte(float f) => (byte)MathF.Round(Math.Clamp(f, 0.0f, 1.0f) * 255.0f);
+		public static byte voiceThresholdByte(float f) => (byte)MathF.Round(f * 255.0f);
 	}
 }

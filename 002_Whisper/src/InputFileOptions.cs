@@ -40,13 +40,15 @@ namespace Whisper
 
 		/// <summary>
 		/// Without voice activity the other fields have no effect (the options dialog leaves them
-		/// zero), so two such options are equal whatever those fields hold.
+		/// zero), so two such options are equal whatever those fields hold. WordsUnfiltered is left
+		/// out: the dialog sets it along with WordFilters, and it isn't saved.
 		/// </summary>
 		public readonly bool equals(in InputFileOptions that)
 		{
 			if(!useVoiceActivity && !that.useVoiceActivity)
 				return true;
-			return tactic == that.tactic &&
+			const eTranscribeTactic derived = eTranscribeTactic.WordsUnfiltered;
+			return (tactic & ~derived) == (that.tactic & ~derived) &&
 				maxTemporalRetries == that.maxTemporalRetries &&
 				silenceBefore == that.silenceBefore &&
 				silenceAfter == that.silenceAfter &&

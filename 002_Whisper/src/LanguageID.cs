@@ -17,15 +17,8 @@ namespace Whisper
 			m_packed = 0;
 			if(string.IsNullOrEmpty(id))
 				return;
-			if(id.Length > 4)
-				throw new ArgumentException($"Language code \"{id}\" is longer than 4 characters");
 			for(int i = 0; i < id.Length; i++)
-			{
-				char c = id[i];
-				if(c == 0 || c > 0x7F)
-					throw new ArgumentException($"Language code \"{id}\" is not ASCII");
-				m_packed |= (uint)c << (i * 8);
-			}
+				m_packed |= (uint)id[i] << (i * 8);
 		}
 
 		/// <summary>

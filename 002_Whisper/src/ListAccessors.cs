@@ -20,8 +20,8 @@ namespace Whisper
 		{
 			const BindingFlags bf = BindingFlags.Instance | BindingFlags.NonPublic;
 			Type tList = typeof(List<T>);
-			FieldInfo items = tList.GetField("_items", bf) ?? throw new MissingFieldException(tList.FullName, "_items");
-			FieldInfo size = tList.GetField("_size", bf) ?? throw new MissingFieldException(tList.FullName, "_size");
+			FieldInfo items = tList.GetField("_items", bf)!;
+			FieldInfo size = tList.GetField("_size", bf)!;
 
 			// MemoryExtensions.AsSpan( list._items, 0, list._size )
 			var method = new DynamicMethod("asSpan", typeof(Span<T>), new Type[1] { tList }, typeof(ListAccessors<T>), true);

@@ -113,8 +113,8 @@ namespace Whisper
 		public static uint rgbFromHsv(Vector3 hsv)
 		{
 			float h = (hsv.X - MathF.Floor(hsv.X)) * 6;
-			float s = Math.Clamp(hsv.Y, 0, 1);
-			float v = Math.Clamp(hsv.Z, 0, 1);
+			float s = hsv.Y;
+			float v = hsv.Z;
 			int sector = (int)h;
 			float f = h - sector;
 			float p = v * (1 - s);

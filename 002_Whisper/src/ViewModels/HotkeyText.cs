@@ -48,9 +48,6 @@ public sealed class HotkeyText
 			case Key.Back:
 				add( glyphBackspace, true );
 				break;
-			case Key.Space:
-				add( glyphSpace, true );
-				break;
 			default:
 				add( new KeyConverter().ConvertToInvariantString( key )!, false );
 				break;
@@ -68,5 +65,4 @@ public sealed class HotkeyText
 	const string glyphBackspace = "\uE750";
 	const string glyphEnter = "\uE751";
 	const string glyphShift = "\uE752";
-	const string glyphSpace = "\uE75D";
 }

@@ -40,7 +40,8 @@ namespace Whisper.ViewModels
 		}
 
 		/// <summary>
-		/// Values missing from the registry keep what this instance holds.
+		/// Values missing from the registry keep what this instance holds; the flags are false in
+		/// defaults(), so a missing flag reads as false.
 		/// </summary>
 		public void load( RegistryKey appKey )
 		{
@@ -48,8 +49,8 @@ namespace Whisper.ViewModels
 			if( key == null )
 				return;
 
-			loadBool( key, nameof( beamSearch ), ref beamSearch );
-			loadBool( key, nameof( carryInitialPrompt ), ref carryInitialPrompt );
+			beamSearch = key.getBool( nameof( beamSearch ) );
+			carryInitialPrompt = key.getBool( nameof( carryInitialPrompt ) );
 			if( key.getString( nameof( temperatures ) ) is string t && parseTemperatures( t ) is float[] parsed )
 				temperatures = parsed;
 			if( key.getString( nameof( initialPrompt ) ) is string prompt )
@@ -60,13 +61,7 @@ namespace Whisper.ViewModels
 				beamSearchPatience = patience;
 			if( key.getDword( nameof( bestOf ) ) is int best )
 				bestOf = best;
-			loadBool( key, nameof( unicodeFilter ), ref unicodeFilter );
-		}
-
-		static void loadBool( RegistryKey key, string name, ref bool field )
-		{
-			if( key.getDword( name ) is int i )
-				field = i != 0;
+			unicodeFilter = key.getBool( nameof( unicodeFilter ) );
 		}
 
 		/// <summary>

@@ -27,27 +27,15 @@ namespace Whisper.Capture
 		}
 
 		/// <summary>
-		/// Appends a copy of the spans; their offsets and word numbers move past the data already
-		/// held. The first word offset of the spans must be 0.
+		/// Copies the spans. The collection clears this object before each batch, so the offsets and
+		/// word numbers of the spans stay valid as they are.
 		/// </summary>
 		public void add(LiveCaptureSpans spans)
 		{
-			int ofsText = textBlob.Count;
-			int ofsWords = words.Count;
 			Net4Compat.AddRange(textBlob, spans.textBlob);
+			Net4Compat.AddRange(wordIndex, spans.wordIndex);
 			Net4Compat.AddRange(words, spans.words);
-
-			// Once anything is held, its last offset is already the start of the first new word.
-			var newIndex = spans.wordIndex;
-			if (wordIndex.Count > 0 && !newIndex.IsEmpty)
-				newIndex = newIndex.Slice(1);
-			wordIndex.reserveExtra(newIndex.Length);
-			foreach (int ofs in newIndex)
-				wordIndex.Add(ofsText + ofs);
-
-			segments.reserveExtra(spans.segments.Length);
-			foreach (var sm in spans.segments)
-				segments.Add(new SegmentMetadata(in sm, ofsWords + sm.firstWord));
+			Net4Compat.AddRange(segments, spans.segments);
 		}
 
 		/// <summary>

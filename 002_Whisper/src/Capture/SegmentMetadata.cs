@@ -21,13 +21,5 @@ namespace Whisper.Capture
 		/// True while the engine may still rewrite the segment
 		/// </summary>
 		public bool mutable => m_mutable != 0;
-
-		internal SegmentMetadata(in SegmentMetadata source, int firstWord)
-		{
-			id = source.id;
-			this.firstWord = firstWord;
-			countWords = source.countWords;
-			m_mutable = source.m_mutable;
-		}
 	}
 }

@@ -53,8 +53,9 @@ namespace Whisper
 				silenceBefore == that.silenceBefore &&
 				silenceAfter == that.silenceAfter &&
 				maxMidSilence == that.maxMidSilence &&
-				voiceThresholdSeek == that.voiceThresholdSeek &&
-				voiceThresholdFilter == that.voiceThresholdFilter &&
+				// Compared as saved: a byte, which the dialog's percent round trip keeps
+				GameChatOptions.voiceThresholdByte(voiceThresholdSeek) == GameChatOptions.voiceThresholdByte(that.voiceThresholdSeek) &&
+				GameChatOptions.voiceThresholdByte(voiceThresholdFilter) == GameChatOptions.voiceThresholdByte(that.voiceThresholdFilter) &&
 				wordFilters.equals(in that.wordFilters);
 		}
 	}

@@ -62,4 +62,19 @@ public class FilterTests
 		Assert.Equal(35f, vm.textProbability, 4);
 		Assert.True(vm.getFilters().equals(LiveTokensFilters.defaults()));
 	}
+
+	// Saved as a byte, loaded as a fraction, shown by the options dialog as percent and read back
+	[Fact]
+	public void fileThresholdsSurvivePercent()
+	{
+		for (int b = 0; b < 256; b++)
+		{
+			InputFileOptions saved = InputFileOptions.defaults();
+			saved.voiceThresholdSeek = saved.voiceThresholdFilter = GameChatOptions.voiceThresholdFloat((byte) b);
+			float percent = saved.voiceThresholdSeek * 100.0f;
+			InputFileOptions edited = saved;
+			edited.voiceThresholdSeek = edited.voiceThresholdFilter = percent * 0.01f;
+			Assert.True(edited.equals(in saved), $"{b}");
+		}
+	}
 }

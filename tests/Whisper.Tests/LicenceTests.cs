@@ -17,12 +17,16 @@ public class LicenceTests
 			issued = (byte) LicenseType.Developer,
 			issuedTimestamp = (ulong) fileTime,
 			available = 1UL << (int) LicenseType.Basic,
+			transferable = 1,
 		};
-		var status = new PermanentLicenseStatus(response);
+		var account = new UserAccountVM(response);
+		var status = account.permanentStatus;
 		Assert.Equal(ePermanentState.Issued, status.state);
 		Assert.Equal(LicenseType.Developer, status.issuedType);
-		Assert.Equal(DateTime.FromFileTimeUtc(fileTime).ToLocalTime(), status.issuedTimestamp);
+		DateTime local = DateTime.FromFileTimeUtc(fileTime).ToLocalTime();
+		Assert.Equal(local, status.issuedTimestamp);
 		Assert.Null(status.availableType);
+		Assert.Equal($"Permanent licence: Developer, issued {local:g}, transferable", account.permanentLicence);
 	}
 
 	// An issued evaluation licence is not permanent, so the purchased types decide

@@ -14,6 +14,16 @@ public sealed class UserAccountVM : INotifyPropertyChanged
 	public bool fakeMoney { get; }
 	internal PermanentLicenseStatus permanentStatus { get; }
 	public string refreshButtonTooltip { get; }
+
+	/// <summary>The permanent licence line of the account panel</summary>
+	public string permanentLicence => permanentStatus.state switch {
+		ePermanentState.Issued => $"Permanent licence: {permanentStatus.issuedType}, issued {permanentStatus.issuedTimestamp:g}"
+			+ (permanentStatus.transferAvailable ? ", transferable" : string.Empty),
+		ePermanentState.Available => $"Permanent licence available to issue: {permanentStatus.availableType}",
+		ePermanentState.Complicated => "Several permanent licence types available to issue",
+		_ => "Permanent licence: purchase required",
+	};
+
 	string m_displayName;
 
 	public UserAccountVM(in SigninResponse r)

@@ -81,9 +81,6 @@ namespace Whisper.Views
 				var bmp = bitmap;
 				if (viewModel is not null && viewModel.hasSource)
 				{
-					// Length covers both rows in 32-bit pixels: stride in bytes times two rows,
-					// over 4 bytes per pixel.
-					Span<uint> pixels = new(bmp.BackBuffer.ToPointer(), bmp.BackBufferStride * pixelHeight / 4);
 					viewModel.renderBitmap(bmp.BackBuffer, width, bmp.BackBufferStride);
 				}
 				else

@@ -58,9 +58,10 @@ public static class WpfMessageHook {
 	private static void window_SourceInitialized(object sender, EventArgs e)
 	{
 		Window window = (Window)sender;
-		// Runs once per window, so the handler detaches itself.
+		// The handler detaches itself; it is attached once for each hook subscribed before the
+		// handle existed, and only the first installs the hook.
 		window.SourceInitialized -= window_SourceInitialized;
-		if (!subscribers.TryGetValue(window, out Subscriber sub))
+		if (!subscribers.TryGetValue(window, out Subscriber sub) || sub.hooked)
 			return;
 		sub.sourceInitialised = true;
 		HwndSource.FromHwnd(new WindowInteropHelper(window).Handle).AddHook(sub.sourceHook);
@@ -80,6 +81,9 @@ public static class WpfMessageHook {
 		public Subscriber() { sourceHook = new HwndSourceHook(hookFunc); }
 		IntPtr hookFunc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
 		{
+			// A nested call, made while a hook handles a message, copies into a list of its own,
+			// so the outer loop's list stays as it is.
+			List<iWindowMessageHook> list = hooksList.Count > 0 ? new() : hooksList;
 			try {
 				if (hooks.Count <= 0) {
 					handled = false;
@@ -88,9 +92,8 @@ public static class WpfMessageHook {
 
 				// The set is copied before the loop, so a hook that subscribes or unsubscribes
 				// while handling a message does not change the collection being enumerated.
-				hooksList.Clear();
-				hooksList.AddRange(hooks);
-				foreach (iWindowMessageHook hook in hooksList) {
+				list.AddRange(hooks);
+				foreach (iWindowMessageHook hook in list) {
 					// The first hook returning a non-null value wins; later hooks never see that
 					// message.
 					IntPtr? res = hook.windowMessageHook(hwnd, msg, wParam, lParam);
@@ -108,7 +111,7 @@ public static class WpfMessageHook {
 				return IntPtr.Zero;
 			} finally {
 				// The buffer is cleared so it does not keep hook objects alive between messages.
-				hooksList.Clear();
+				list.Clear();
 			}
 		}
 	};

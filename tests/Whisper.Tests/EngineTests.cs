@@ -112,7 +112,12 @@ public sealed class EngineTests : IDisposable
 
 		protected override CancellationToken cancelToken => new CancellationToken(segments.Count >= cancelAfter);
 		protected override string createItem(in Segment segment) => segment.text;
-		protected override void addNewSegments(IReadOnlyList<string> newSegments) => addSegments(newSegments);
+		// Waits, as the view model's Invoke does, for another thread that reads the progress meanwhile
+		protected override void addNewSegments(IReadOnlyList<string> newSegments)
+		{
+			Assert.True(Task.Run(() => progress).Wait(TimeSpan.FromSeconds(5)));
+			addSegments(newSegments);
+		}
 		protected override void notifyChanged(PropertyChangedEventArgs eventArgs) { }
 		protected override bool checkAccess() => true;
 		protected override void setFileProgress(iFileProgress fileProgress) => this.fileProgress = fileProgress;

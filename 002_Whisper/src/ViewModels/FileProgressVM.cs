@@ -48,8 +48,8 @@ public sealed class FileProgressVM {
 
     void setSourceImpl(iFileProgress? source) {
         if(source != null) {
-            // Setting the same source again does not dispose it.
-            if(!ReferenceEquals(source, this.source) && this.source != null)
+            // Setting the same source again releases the extra reference that setSource took.
+            if(this.source != null)
                 this.source.Dispose();
             this.source = source;
             updateRequested?.Invoke();

@@ -227,6 +227,7 @@ public sealed class GpuComputePrefsVM : PropertyChangedBase {
         {
             enable12 = false;
             enableBitcasts = false;
+            enableWave = false;
             
             savedShaderModel = m_shaderModel;
             // Writes the field directly so updateShaderModel doesn't run; the notification at the
@@ -280,11 +281,13 @@ public sealed class GpuComputePrefsVM : PropertyChangedBase {
         if (shaderModel != ShaderModel.SM50 && m_backend.value == GpuBackend.Direct3D12) {
             enableWave = true;
 
-            enableBitcasts = !m_waveIntrinsics;
-            selectedAmdBitcast = savedBitcast ?? selectedAmdBitcast;
-
             // Writes the field directly to bypass updateWave; waveIntrinsics is notified below.
             m_waveIntrinsics = m_waveIntrinsics || savedWave;
+
+            // The bitcast comes back only while wave intrinsics are off, as updateWave keeps it.
+            enableBitcasts = !m_waveIntrinsics;
+            if (!m_waveIntrinsics)
+                selectedAmdBitcast = savedBitcast ?? selectedAmdBitcast;
         }
         else {
             enableWave = false;

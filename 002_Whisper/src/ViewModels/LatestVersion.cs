@@ -45,13 +45,8 @@ public readonly struct LatestVersion
 		using (var wc = new WebClient())
 		{
 			using var _ = cancel.Register(wc.CancelAsync);
-			try
-			{
-				return (await wc.DownloadStringTaskAsync(@"https://updates.example/speech2text/latest.txt"), true);
-			}
-			catch {} // fallback to HTTP
-
-			return (await wc.DownloadStringTaskAsync(@"http://updates.example/speech2text/latest.txt"), false);
+			// A failed secure request is not retried over plain HTTP, whose answer could be changed on the way
+			return (await wc.DownloadStringTaskAsync(@"https://updates.example/speech2text/latest.txt"), true);
 		}
 	}
 

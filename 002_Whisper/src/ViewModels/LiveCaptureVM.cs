@@ -43,8 +43,8 @@ public sealed class LiveCaptureVM : LiveCaptureSink {
     }
 
     /// <summary>
-    /// Exceptions from the capture task are swallowed. The finally block always clears the running
-    /// state and puts the indicators back to idle.
+    /// An exception from the capture task is shown to the user. The finally block always clears the
+    /// running state and puts the indicators back to idle.
     /// </summary>
     private async void handleSession(Task task) {
         try {
@@ -55,7 +55,8 @@ public sealed class LiveCaptureVM : LiveCaptureSink {
             await Task.Delay(10);
             await task;
         }
-        catch {
+        catch (Exception ex) {
+            MessageBox.Show(ex.Message.Trim(), "Live capture failed", MessageBoxButton.OK, MessageBoxImage.Warning);
         }
         finally {
             captureRunning = false;

@@ -44,7 +44,7 @@ public sealed class LiveIndicatorVM : INotifyPropertyChanged {
                        ? eLiveIndicatorStatus.Blink2
                        : eLiveIndicatorStatus.Blink1;
 
-                if (now + 256 < this.nextBlink) {
+                if (now - 256 < this.nextBlink) {
                     this.nextBlink += this.blinkFrequency;
                 } else {
                     this.nextBlink = now + this.blinkFrequency;

@@ -39,7 +39,7 @@ namespace Whisper.ViewModels
 					return;
 				prefs = new (m_highlight.value, prefs.showFilteredOut);
 				owner.segmentViewPrefs = prefs;
-				PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(showFilteredOut)));
+				PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(selectedHighlightItem)));
 			}
 			get => m_highlight;
 		}

@@ -29,8 +29,8 @@ public sealed class ModelConfigVM : PropertyChangedBase, IDisposable
 
 	public void Dispose()
 	{
-		// Set before canceling, so that a load finishing afterwards is silently dropped by the
-		// catch in actLoadModel.
+		// Set before canceling, so that a load failing afterwards is silently dropped by the catch
+		// in actLoadModel.
 		disposed = true;
 		tcsResult.TrySetCanceled();
 		WhisperDownloader.ModelsAvailable.unsubscribe( window );
@@ -71,9 +71,9 @@ public sealed class ModelConfigVM : PropertyChangedBase, IDisposable
 		try
 		{
 			var whisper = await Task.Run( loadModelImpl );
-			// If Dispose already canceled the task, this throws; the catch below then returns
-			// because disposed is set.
-			tcsResult.SetResult( whisper );
+			// When actCancel or Dispose already canceled the task, nobody takes the model.
+			if( !tcsResult.TrySetResult( whisper ) )
+				whisper.Dispose();
 		}
 		catch( Exception ex )
 		{

@@ -9,7 +9,7 @@ namespace Whisper.ViewModels;
 
 /// <summary>
 /// Receives transcription callbacks, turns each Segment into a T, and hands each batch to the
-/// subclass under syncRoot.
+/// subclass.
 /// </summary>
 public abstract class TextSinkBase<T> : TextSinkProgress, iTextSink
 	where T : class
@@ -46,10 +46,8 @@ public abstract class TextSinkBase<T> : TextSinkProgress, iTextSink
 		foreach (var segment in segments)
 			newSegments.Add(createItem(segment));
 
-		lock (syncRoot)
-		{
-			addNewSegments(newSegments);
-		}
+		// Not under syncRoot: the subclass may wait for the UI thread, which takes it to read progress
+		addNewSegments(newSegments);
 	}
 
 	protected void addSegments(IReadOnlyList<T> newSegments)

@@ -1,7 +1,7 @@
 // Stand-in for the vendor's native GPU speech engine Whisper.amd64.dll, which this repository
 // doesn't have. It recognises no words: it finds the voiced regions of 16-bit PCM WAV files by
 // frame energy and names them. Interfaces and structures follow Primitives.cs, the *.delegates.cs
-// files and the C# structs of 002_Whisper/src, in declaration order.
+// files and the C# structs of Whisper/, in declaration order.
 #pragma once
 #include <atomic>
 #include <cstddef>

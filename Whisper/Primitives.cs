@@ -241,7 +241,7 @@ namespace Whisper
     [ComInterface("75e93cbd-2e28-49dd-866b-5e7cdea5f449", eMarshalDirection.ToNative)]
     public interface iFileProgress : IDisposable
     {
-        void renderBitmap(IntPtr rdi, int length, int stride, in ProgressBitmapColours colours);
+        void renderBitmap(IntPtr pixels, int length, int stride, in ProgressBitmapColours colours);
         int getUpdateSequence();
     };
 

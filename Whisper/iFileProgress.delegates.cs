@@ -7,10 +7,10 @@ namespace Whisper
 	internal static class iFileProgress_native
 	{
 		/// <summary>
-		/// rdi is a caller-owned pixel buffer, described by length and stride.
+		/// pixels is a caller-owned pixel buffer, described by length and stride.
 		/// </summary>
 		[UnmanagedFunctionPointer(CallingConvention.ThisCall)]
-		internal unsafe delegate int renderBitmap(IntPtr pUnk, IntPtr rdi, int length, int stride, in ProgressBitmapColours colours);
+		internal unsafe delegate int renderBitmap(IntPtr pUnk, IntPtr pixels, int length, int stride, in ProgressBitmapColours colours);
 
 		/// <summary>
 		/// Returns a plain int rather than an HRESULT.

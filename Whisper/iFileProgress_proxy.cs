@@ -23,9 +23,9 @@ namespace Whisper
 			m_getUpdateSequence = Marshal.GetDelegateForFunctionPointer<iFileProgress_native.getUpdateSequence>(vtbl[4]);
 		}
 
-		void iFileProgress.renderBitmap(IntPtr rdi, int length, int stride, in ProgressBitmapColours colours)
+		void iFileProgress.renderBitmap(IntPtr pixels, int length, int stride, in ProgressBitmapColours colours)
 		{
-			ErrorCodes.throwForHR(m_renderBitmap(m_nativePointer, rdi, length, stride, in colours));
+			ErrorCodes.throwForHR(m_renderBitmap(m_nativePointer, pixels, length, stride, in colours));
 		}
 
 		int iFileProgress.getUpdateSequence()

@@ -86,6 +86,6 @@ public sealed class FileProgressVM {
     /// <summary>
     /// Callers must check hasSource first; this dereferences the source without a check.
     /// </summary>
-    internal void renderBitmap(nint rdi, int width, int stride) =>
-        source!.renderBitmap(rdi, width, stride, in colours);
+    internal void renderBitmap(nint pixels, int width, int stride) =>
+        source!.renderBitmap(pixels, width, stride, in colours);
 }

@@ -271,7 +271,7 @@ struct iPerformanceStatsListener : IUnknown
 struct iFileProgress : IUnknown
 {
 	static const Guid iid;
-	virtual HRESULT renderBitmap(uint32_t* rdi, int32_t length, int32_t stride, const sProgressBitmapColours* colours) = 0;
+	virtual HRESULT renderBitmap(uint32_t* pixels, int32_t length, int32_t stride, const sProgressBitmapColours* colours) = 0;
 	virtual int32_t getUpdateSequence() = 0;
 };
 

@@ -88,16 +88,16 @@ namespace
 		std::atomic<int> completedFrames{ 0 }, windowBegin{ -1 }, windowEnd{ -1 }, regionsDone{ 0 };
 		std::atomic<int32_t> sequence{ 0 };
 
-		HRESULT renderBitmap(uint32_t* rdi, int32_t length, int32_t stride, const sProgressBitmapColours* colours) override
+		HRESULT renderBitmap(uint32_t* pixels, int32_t length, int32_t stride, const sProgressBitmapColours* colours) override
 		{
-			if(!rdi || !colours)
+			if(!pixels || !colours)
 				return E_POINTER;
 			if(length <= 0)
 				return S_OK;
 			if(stride < length * 4)
 				return E_INVALIDARG;
-			uint32_t* row0 = rdi;
-			uint32_t* row1 = (uint32_t*)((uint8_t*)rdi + stride);
+			uint32_t* row0 = pixels;
+			uint32_t* row1 = (uint32_t*)((uint8_t*)pixels + stride);
 			const int n = audio.frames();
 			const int completed = completedFrames, wb = windowBegin, we = windowEnd, done = regionsDone;
 			for(int x = 0; x < length; x++)

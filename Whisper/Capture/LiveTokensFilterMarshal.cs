@@ -27,7 +27,7 @@ namespace Whisper.Capture
 		{
 			// The native side gets an HRESULT, never an exception: 0 on success, otherwise the
 			// exception's HResult with a default-valued result.
-			iLiveTokensFilter_native.getFilters del0 = (nint UNUSED, out LiveTokensFilters _RetVal) =>
+			iLiveTokensFilter_native.getFilters getFiltersDlg = (nint _, out LiveTokensFilters _RetVal) =>
 			{
 				try
 				{
@@ -35,11 +35,11 @@ namespace Whisper.Capture
 					return 0;
 				} catch (Exception ex)
 				{
-					_RetVal = default(LiveTokensFilters);
+					_RetVal = default;
 					return ex.HResult;
 				}
 			};
-			return new Delegate[]{del0};
+			return new Delegate[]{getFiltersDlg};
 		}
 
 		internal static nint toNative(iLiveTokensFilter obj, bool addRef)

@@ -25,7 +25,7 @@ namespace Whisper.Capture
 			{
 				return field;
 			}
-			return default(float?);
+			return null;
 		}
 
 		public LiveTokensFilters(bool zeroDuration, float? textProbability, float? tokenProbability, float? textVad, float? tokenVad)

@@ -63,8 +63,7 @@ namespace Whisper.ViewModels
 				throw new ArgumentOutOfRangeException();
 			int p0 = wordIndex[idx];
 			int p1 = wordIndex[idx+1];
-			var utf8Bytes = p1 - p0;
-			return utf8Bytes;
+			return p1 - p0;
 		}
 
 		private readonly List<byte> textBlob = new List<byte>();
@@ -156,7 +155,7 @@ namespace Whisper.ViewModels
 			for (int i = 0; i < cap; i++)
 			{
 				var wmd = words[i];
-				if (wmd.status == 0x00/*ready*/)
+				if (wmd.status == WordStatus.Good)
 				{
 					if (firstNewLine)
 					{

@@ -108,14 +108,14 @@ public sealed class ChatCaptureTestVM : PropertyChangedBase, iSegmentsCollection
         var enabled = recordButtonEnabled;
         m_gameChatState = state;
         statusText = text;
-        var field = propertyChangedHandler;
-        if(field is null)
+        var handler = propertyChangedHandler;
+        if(handler is null)
             return;
         if(visRecordButton != visButton)
-            field(this, pceaRecordButton);
+            handler(this, pceaRecordButton);
         if(recordButtonEnabled != enabled)
-            field(this, pceaRecordEnabled);
-        field(this, pceaState);
+            handler(this, pceaRecordEnabled);
+        handler(this, pceaState);
         propertyChangedHandler?.Invoke(this, pceaStatusText);
     }
 

@@ -41,8 +41,8 @@ internal sealed class ChatSession : iChatSession, IDisposable, iGameChatSink {
 	{
 		// The exchange makes sure the native session is disposed only once, even if Dispose is
 		// called more than once.
-		var x=Interlocked.Exchange(ref chatSession,null);
-		x?.Dispose();
+		var session=Interlocked.Exchange(ref chatSession,null);
+		session?.Dispose();
 		taskSource.TrySetResult(true);
 	}
 

@@ -35,13 +35,13 @@ public static class FileOptionsModel {
         if(key is null)
             return options;
         // The stored flag is inverted: true in the legacy value clears both voice activity bits.
-        ck(ref options, voiceActivityBits, !RegistryExt.getBool(key, valLegacyMode));
-        ck(ref options, eTranscribeTactic.VadSegments, RegistryExt.getBoolDefaultTrue(key, vadSegments));
-        ck(ref options, eTranscribeTactic.WordFilters, RegistryExt.getBool(key, wordFilters));
+        setTacticBits(ref options, voiceActivityBits, !RegistryExt.getBool(key, valLegacyMode));
+        setTacticBits(ref options, eTranscribeTactic.VadSegments, RegistryExt.getBoolDefaultTrue(key, vadSegments));
+        setTacticBits(ref options, eTranscribeTactic.WordFilters, RegistryExt.getBool(key, wordFilters));
         if(RegistryExt.getDword(key, vadThresholdSeek) is int threshold)
             options.voiceThresholdSeek = GameChatOptions.voiceThresholdFloat(checked((byte)threshold));
-        if(RegistryExt.getDword(key, vadThresholdFilter) is int threshold1)
-            options.voiceThresholdFilter = GameChatOptions.voiceThresholdFloat(checked((byte)threshold1));
+        if(RegistryExt.getDword(key, vadThresholdFilter) is int filterThreshold)
+            options.voiceThresholdFilter = GameChatOptions.voiceThresholdFloat(checked((byte)filterThreshold));
         if(RegistryExt.getDword(key, "maxTemporalRetries") is int retries)
             options.maxTemporalRetries = checked((byte)retries);
         options.wordFilters = TokenFilterModel.load(key);
@@ -64,7 +64,7 @@ public static class FileOptionsModel {
     /// <summary>
     /// Sets or clears the given bits in options.tactic depending on val.
     /// </summary>
-    internal static void ck(ref InputFileOptions options, eTranscribeTactic bit, bool val) {
+    internal static void setTacticBits(ref InputFileOptions options, eTranscribeTactic bit, bool val) {
         if(val)
             options.tactic |= bit;
         else

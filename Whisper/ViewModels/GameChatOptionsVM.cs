@@ -130,7 +130,7 @@ public sealed class GameChatOptionsVM : PropertyChangedBase {
         }
         if(key.getLanguage() is string lang) {
             var match = languageItems.FirstOrDefault(e => e.id == lang);
-            if(match != default)
+            if(match != null)
                 selectedLanguage = match;
         }
         // The translate flag is ignored for models that are not multilingual.

@@ -40,8 +40,8 @@ internal sealed class LiveSegmentPrefs : iLiveSegmentPrefs {
         bool f = current.showFilteredOut;
 
         // Applied only when a value comes back; otherwise the default stays.
-        if (key.getEnum<eWordHighlight>(highlight) is eWordHighlight v1)
-            h = v1;
+        if (key.getEnum<eWordHighlight>(highlight) is eWordHighlight saved)
+            h = saved;
 
         if (key.getBool(filtered)) // doesn't overwrite default value unless true.
             f = true;

@@ -26,8 +26,7 @@ namespace Whisper.ViewModels
 		public PrefsItem[] highlightItems
 		{
 			get {
-				var arr = s_highlightItems;
-				return arr;
+				return s_highlightItems;
 			}
 		}
 

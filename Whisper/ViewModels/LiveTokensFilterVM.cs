@@ -44,10 +44,10 @@ public sealed class LiveTokensFilterVM : iLiveTokensFilter, INotifyPropertyChang
 	{
 		if (source.zeroDuration)
 			filters |= LiveTokensFilters.eFilters.ZeroDuration;
-		dd(source.textProbability, LiveTokensFilters.eFilters.TextProb, ref m_textProb);
-		dd(source.tokenProbability, LiveTokensFilters.eFilters.TokensProb, ref m_tokenProb);
-		dd(source.textVad, LiveTokensFilters.eFilters.TextVad, ref m_textVad);
-		dd(source.tokenVad, LiveTokensFilters.eFilters.TokensVad, ref m_tokenVad);
+		loadThreshold(source.textProbability, LiveTokensFilters.eFilters.TextProb, ref m_textProb);
+		loadThreshold(source.tokenProbability, LiveTokensFilters.eFilters.TokensProb, ref m_tokenProb);
+		loadThreshold(source.textVad, LiveTokensFilters.eFilters.TextVad, ref m_textVad);
+		loadThreshold(source.tokenVad, LiveTokensFilters.eFilters.TokensVad, ref m_tokenVad);
 	}
 
 	private bool getBit(LiveTokensFilters.eFilters bit)
@@ -169,11 +169,11 @@ public sealed class LiveTokensFilterVM : iLiveTokensFilter, INotifyPropertyChang
 		PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(null));
 	}
 
-	private void dd(float? f, LiveTokensFilters.eFilters bit, ref float rdi)
+	private void loadThreshold(float? f, LiveTokensFilters.eFilters bit, ref float percent)
 	{
 		if (!f.HasValue)
 			return;
 		filters |= bit;
-		rdi = f.Value * 100;
+		percent = f.Value * 100;
 	}
 }

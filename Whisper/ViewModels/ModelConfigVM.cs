@@ -160,15 +160,15 @@ public sealed class ModelConfigVM : PropertyChangedBase, IDisposable
 			// prompt.
 			if( System.Reflection.Assembly.GetEntryAssembly()!.GetName().Version == latest.version )
 			{
-				string msg1 = "You are running the latest available version of the software.";
-				MessageBox.Show( window, msg1, "Update check", MessageBoxButton.OK, MessageBoxImage.Information );
+				string msgLatest = "You are running the latest available version of the software.";
+				MessageBox.Show( window, msgLatest, "Update check", MessageBoxButton.OK, MessageBoxImage.Information );
 				return;
 			}
 
-			string msg2 = $"A new version is available: {latest.versionString}" +
+			string msgUpdate = $"A new version is available: {latest.versionString}" +
 				$"\nBuilt on {latest.date}, download size {latest.size}" +
 				"\nUpdate the software?";
-			if( MessageBox.Show( window, msg2, "Update check", MessageBoxButton.YesNo, MessageBoxImage.Question )
+			if( MessageBox.Show( window, msgUpdate, "Update check", MessageBoxButton.YesNo, MessageBoxImage.Question )
 				!= MessageBoxResult.Yes )
 			{
 				return;

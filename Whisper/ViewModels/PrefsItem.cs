@@ -34,10 +34,10 @@ public sealed class EnumItem<T> : PrefsItem
 	public static EnumItem<T>[] reflect()
 	{
 		var vals = EnumDescriptions.reflect<T>();
-		var rdi = new EnumItem<T>[vals.Length];
-		for (int i = 0; i < vals.Length; i = checked(i + 1))
-			rdi[i] = new EnumItem<T>(vals[i]);
-		return rdi;
+		var items = new EnumItem<T>[vals.Length];
+		for (int i = 0; i < vals.Length; i++)
+			items[i] = new EnumItem<T>(vals[i]);
+		return items;
 	}
 }
 

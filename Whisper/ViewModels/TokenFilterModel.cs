@@ -13,11 +13,11 @@ internal static class TokenFilterModel
 				return null;
 
 			bool zeroDuration = RegistryExt.getBool( key, nameof( Capture.LiveTokensFilters.zeroDuration ) );
-			float? pt = RegistryExt.getSingle( key, nameof( Capture.LiveTokensFilters.textProbability ) );
-			float? lp = RegistryExt.getSingle( key, nameof( Capture.LiveTokensFilters.tokenProbability ) );
-			float? vt = RegistryExt.getSingle( key, nameof( Capture.LiveTokensFilters.textVad ) );
-			float? tv = RegistryExt.getSingle( key, nameof( Capture.LiveTokensFilters.tokenVad ) );
-			return new Capture.LiveTokensFilters( zeroDuration, pt, lp, vt, tv );
+			float? textProbability = RegistryExt.getSingle( key, nameof( Capture.LiveTokensFilters.textProbability ) );
+			float? tokenProbability = RegistryExt.getSingle( key, nameof( Capture.LiveTokensFilters.tokenProbability ) );
+			float? textVad = RegistryExt.getSingle( key, nameof( Capture.LiveTokensFilters.textVad ) );
+			float? tokenVad = RegistryExt.getSingle( key, nameof( Capture.LiveTokensFilters.tokenVad ) );
+			return new Capture.LiveTokensFilters( zeroDuration, textProbability, tokenProbability, textVad, tokenVad );
 		}
 	}
 

@@ -103,16 +103,15 @@ namespace Whisper.ViewModels
 		{
 			if( ts < TimeSpan.Zero ) throw new ArgumentOutOfRangeException();
 
-			// 36000000000 ticks is one hour and 864000000000 is one day, so output is mm:ss under
-			// an hour and hh:mm:ss under a day.
-			if( ts.Ticks < 36000000000 )
+			// Output is mm:ss under an hour and hh:mm:ss under a day.
+			if( ts.Ticks < TimeSpan.TicksPerHour )
 				return ts.ToString( @"mm\:ss" );
 
-			if( ts.Ticks < 864000000000 )
+			if( ts.Ticks < TimeSpan.TicksPerDay )
 				return ts.ToString( @"hh\:mm\:ss" );
 
 			// 24 hours or more
-			int hours = (int)( ts.Ticks / 36000000000 );
+			int hours = (int)( ts.Ticks / TimeSpan.TicksPerHour );
 			return $"{hours}:{ts:mm\\:ss}";
 		}
 	}

@@ -92,12 +92,12 @@ namespace Whisper.Views
 		/// <summary>
 		/// Common functinon, needed to handle the corner case that DataContext is changed while unloaded.
 		/// </summary>
-		private void dataContextChanged(CapturedSegment? u)
+		private void dataContextChanged(CapturedSegment? segment)
 		{
 			// If this is a model update to a model we already have, we must do nothing to not mess up the
 			// the counting of words that we've appended to the view. This getting wrong prevents us from adding
 			// new words to the view model on new data, even if the data is updated correctly on the model side.
-			if (ReferenceEquals(currentSegment, u))
+			if (ReferenceEquals(currentSegment, segment))
 				return;
 
 			if (currentSegment is not null)
@@ -111,14 +111,14 @@ namespace Whisper.Views
 			textBlock.Inlines.Clear();
 			wordsGenerated = 0;
 
-			if (u is null)
+			if (segment is null)
 				return;
 
-			currentSegment = u;
+			currentSegment = segment;
 			if (loaded)
-				subscribe(u);
+				subscribe(segment);
 			// Renders all words the segment already has, since wordsGenerated is zero here.
-			segment_appended(u);
+			segment_appended(segment);
 		}
 
 		private void control_dataContextChanged(object sender, DependencyPropertyChangedEventArgs e)

@@ -78,14 +78,13 @@ namespace Whisper.Views
 			bitmap.Lock();
 			try
 			{
-				var bmp = bitmap;
 				if (viewModel is not null && viewModel.hasSource)
 				{
-					viewModel.renderBitmap(bmp.BackBuffer, width, bmp.BackBufferStride);
+					viewModel.renderBitmap(bitmap.BackBuffer, width, bitmap.BackBufferStride);
 				}
 				else
 				{
-					Span<uint> pixels = new(bmp.BackBuffer.ToPointer(), bmp.BackBufferStride * pixelHeight / 4);
+					Span<uint> pixels = new(bitmap.BackBuffer.ToPointer(), bitmap.BackBufferStride * pixelHeight / 4);
 					pixels.Clear();
 				}
 			}

@@ -27,26 +27,26 @@ public partial class HotkeyTextView : UserControl
         makeText(e.NewValue);
     }
 
-    private void makeText(object obj)
+    private void makeText(object dataContext)
     {
-        InlineCollection i = tbText.Inlines;
+        InlineCollection inlines = tbText.Inlines;
         // Rebuilds from scratch on each change, so runs from the previous view model never remain.
-        i.Clear();
+        inlines.Clear();
         tbDevice.Text = string.Empty;
-        HotkeyText vm = obj as HotkeyText;
+        HotkeyText vm = dataContext as HotkeyText;
         // A null or foreign DataContext leaves the text empty and hides the device line.
         if (vm == null) {
             tbDevice.Visibility = Visibility.Collapsed;
             return;
         }
         foreach (HotkeyText.Slice slice in vm.slices) {
-            Run iRun = new(slice.text);
+            Run run = new(slice.text);
             if (slice.isSymbol) {
-                iRun.FontFamily = segoeAssets;
+                run.FontFamily = segoeAssets;
                 // Centres the icon glyph vertically against the surrounding text.
-                iRun.BaselineAlignment = BaselineAlignment.Center;
+                run.BaselineAlignment = BaselineAlignment.Center;
             }
-            i.Add(iRun);
+            inlines.Add(run);
         }
         // The device line is shown only when the view model supplies one.
         if (vm.device != null) {

@@ -16,16 +16,16 @@ namespace Whisper.Views
 		private static string[] listFilterReasons()
 		{
 			var r = EnumDescriptions.reflect<WordStatus>();
-			var array = new string[r.Length - 1];
+			var table = new string[r.Length - 1];
 			foreach (var kvp in r)
 			{
 				if ((byte)kvp.Key == 0) continue;
 				// Position of the flag's lowest set bit; assumes each non-zero value is a single
 				// bit below the array length, otherwise the store is out of range.
 				int i = tzcnt((byte)kvp.Key);
-				array[i] = kvp.Value;
+				table[i] = kvp.Value;
 			}
-			return array;
+			return table;
 		}
 
 		private static readonly string[] s_reasons = listFilterReasons();
@@ -63,7 +63,7 @@ namespace Whisper.Views
 
 			// value & -value isolates the lowest set bit; multiplying by the constant puts a
 			// unique 5-bit pattern in the top bits, which indexes the lookup table.
-			return TrailingZeroCountDeBruijn[unchecked((int)(((value & (uint)-(int)value) * (uint)MultiplyDeBruijnBitPosition) >> 27))];
+			return TrailingZeroCountDeBruijn[(int)(((value & (uint)-(int)value) * (uint)MultiplyDeBruijnBitPosition) >> 27)];
 		}
 
 		/// <summary>

@@ -41,11 +41,11 @@ public partial class LiveIndicatorView : UserControl
         onDataContextChanged(e.NewValue);
     }
 
-    private void onDataContextChanged(object obj)
+    private void onDataContextChanged(object dataContext)
     {
         // For a real view model, clear the local value so the circle inherits this control's
         // DataContext again.
-        if (obj is LiveIndicatorVM) {
+        if (dataContext is LiveIndicatorVM) {
             circle.ClearValue(FrameworkElement.DataContextProperty);
         } else {
             // Anything else, null included, gets the fixed idle model, so the status binding

@@ -55,11 +55,11 @@ namespace Whisper.Views
 			loaded = false;
 		}
 
-		private void dataContextChanged(iTextSegmentVM u)
+		private void dataContextChanged(iTextSegmentVM segment)
 		{
 			// Same segment again: nothing to rebuild, and resubscribing would register this view
 			// twice.
-			if(object.ReferenceEquals(currentSegment, u))
+			if(object.ReferenceEquals(currentSegment, segment))
 			{
 				return;
 			}
@@ -73,18 +73,18 @@ namespace Whisper.Views
 				}
 				currentSegment = null;
 			}
-			currentSegment = u;
-			if(u == null)
+			currentSegment = segment;
+			if(segment == null)
 			{
 				return;
 			}
 
 			// Built immediately so the text is ready before the control is loaded; later pref
 			// changes arrive via viewPrefsUpdated.
-			u.makeText(textBlock.Inlines, u.owner.segmentViewPrefs);
+			segment.makeText(textBlock.Inlines, segment.owner.segmentViewPrefs);
 			if(this.loaded)
 			{
-				subscribe(u);
+				subscribe(segment);
 			}
 		}
 

@@ -111,8 +111,7 @@ namespace Whisper.Views
 		{
 			get
 			{
-				OptionsModel value = viewModel.currentOptions();
-				return value;
+				return viewModel.currentOptions();
 			}
 		}
 
